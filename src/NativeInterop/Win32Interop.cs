@@ -28,6 +28,9 @@ namespace NativeInterop {
       public static extern bool SetWindowText(IntPtr hWnd, string text);
     }
 
+    /// <summary>Callback of the shell's folder-browse dialog</summary>
+    public delegate int BrowseCallback(IntPtr hWnd, int msg, IntPtr lParam, IntPtr lpData);
+
     /// <summary>Параметры диалога выбора папки</summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
     public class BrowseInfo {

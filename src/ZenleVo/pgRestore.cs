@@ -35,6 +35,7 @@ namespace ZenleVo {
     /// listener is attached.
     /// </summary>
     public pgRestore.UpdateMessage OnUpdateMessage;
+    public delegate void UpdateMessage(string Message);
     private System.Diagnostics.Process process;
     private System.ComponentModel.IContainer components;
 
