@@ -77,6 +77,11 @@ namespace RDP_Shield
 
         #endregion SETTINGS
 
+        public RDP_Shield_Service()
+        {
+            InitializeComponent();
+        }
+
         [SuppressMessage("Microsoft.Reliability", "CA2000:DisposeObjectsBeforeLosingScope")]
         protected override void OnStart(string[] args)
         {
