@@ -41,6 +41,7 @@ namespace ZenleVo {
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public pgRestore() {
+      InitializeComponent();
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
@@ -53,64 +54,64 @@ namespace ZenleVo {
     }
 
     public string DatabaseName {
-      get { return null; }
-      set { }
+      get { return databaseName; }
+      set { databaseName = value; }
     }
 
     public eRestoreFormat Format {
-      get { return default(eRestoreFormat); }
-      set { }
+      get { return format; }
+      set { format = value; }
     }
 
     public string Host {
-      get { return null; }
-      set { }
+      get { return host; }
+      set { host = value; }
     }
 
     /// <summary>
     /// Folder that holds the restore executable.
     /// </summary>
     public string ExeFolder {
-      get { return null; }
-      set { }
+      get { return exeFolder; }
+      set { exeFolder = value; }
     }
 
     /// <summary>
     /// Held in memory as plain text for the life of the component.
     /// </summary>
     public string Password {
-      get { return null; }
-      set { }
+      get { return password; }
+      set { password = value; }
     }
 
     public int Port {
-      get { return 0; }
-      set { }
+      get { return port; }
+      set { port = value; }
     }
 
     public string Schema {
-      get { return null; }
-      set { }
+      get { return schema; }
+      set { schema = value; }
     }
 
     public string SuperUsername {
-      get { return null; }
-      set { }
+      get { return superUsername; }
+      set { superUsername = value; }
     }
 
     public string Username {
-      get { return null; }
-      set { }
+      get { return username; }
+      set { username = value; }
     }
 
     public bool OptionClean {
-      get { return true; }
-      set { }
+      get { return optionClean; }
+      set { optionClean = value; }
     }
 
     public bool OptionCreate {
-      get { return true; }
-      set { }
+      get { return optionCreate; }
+      set { optionCreate = value; }
     }
 
     /// <summary>
@@ -118,50 +119,95 @@ namespace ZenleVo {
     /// contradictory work.
     /// </summary>
     public bool OptionDataOnly {
-      get { return true; }
-      set { }
+      get { return optionDataOnly; }
+      set { optionDataOnly = value; }
     }
 
     public bool OptionDisableTriggers {
-      get { return true; }
-      set { }
+      get { return optionDisableTriggers; }
+      set { optionDisableTriggers = value; }
     }
 
     public bool OptionExitOnError {
-      get { return true; }
-      set { }
+      get { return optionExitOnError; }
+      set { optionExitOnError = value; }
     }
 
     public bool OptionNoOwner {
-      get { return true; }
-      set { }
+      get { return optionNoOwner; }
+      set { optionNoOwner = value; }
     }
 
     public bool OptionNoPrivileges {
-      get { return true; }
-      set { }
+      get { return optionNoPrivileges; }
+      set { optionNoPrivileges = value; }
     }
 
     public bool OptionSchemaOnly {
-      get { return true; }
-      set { }
+      get { return optionSchemaOnly; }
+      set { optionSchemaOnly = value; }
     }
 
     public bool OptionVerbose {
-      get { return true; }
-      set { }
+      get { return optionVerbose; }
+      set { optionVerbose = value; }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public void Restore(string FromFileName, string LogFileName) {
+      var args = new System.Text.StringBuilder();
+      void Add(string name, string value) {
+        if ( !string.IsNullOrEmpty(value) ) args.Append(name).Append(" \"").Append(value).Append("\" ");
+      }
+      Add("-h", host);
+      if ( port > 0 ) Add("-p", port.ToString());
+      Add("-U", username);
+      Add("-d", databaseName);
+      args.Append(format == eRestoreFormat.TarArchive ? "-F t " : "-F c ");
+      Add("-n", schema);
+      Add("-S", superUsername);
+      string[] switches = { "clean", "create", "data-only", "disable-triggers", "exit-on-error", "no-owner", "no-privileges", "schema-only", "verbose" };
+      bool[] on = { optionClean, optionCreate, optionDataOnly, optionDisableTriggers, optionExitOnError, optionNoOwner, optionNoPrivileges, optionSchemaOnly, optionVerbose };
+      for ( int i = 0; i < switches.Length; i++ ) {
+        if ( on[i] ) args.Append("--").Append(switches[i]).Append(' ');
+      }
+      args.Append('"').Append(FromFileName).Append('"');
+
+      process = new Process();
+      process.StartInfo = new ProcessStartInfo(System.IO.Path.Combine(exeFolder, "pg_restore"), args.ToString()) {
+        UseShellExecute = false, CreateNoWindow = true, RedirectStandardOutput = true, RedirectStandardError = true
+      };
+      // The password goes in through the environment, never on the command line.
+      if ( password != null ) process.StartInfo.EnvironmentVariables["PGPASSWORD"] = password;
+      var log = new System.Collections.Generic.List<string>();
+      DataReceivedEventHandler received = (sender, e) => {
+        if ( e.Data == null ) return;
+        lock ( log ) {
+          log.Add(e.Data);
+          OnUpdateMessage?.Invoke(e.Data);
+        }
+      };
+      process.OutputDataReceived += received;
+      process.ErrorDataReceived += received;
+      process.Start();
+      process.BeginOutputReadLine();
+      process.BeginErrorReadLine();
+      process.WaitForExit();
+      System.IO.File.WriteAllLines(LogFileName, log);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Dispose(bool disposing) {
+      if ( disposing ) {
+        components?.Dispose();
+        process?.Dispose();
+      }
+      base.Dispose(disposing);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent() {
+      components = new System.ComponentModel.Container();
     }
   }
 }
