@@ -7,6 +7,32 @@ namespace ZenleVoExample {
     [STAThread]
     public static int Main(string[] args) {
       switch ( args.Length > 0 ? args[0] : "" ) {
+        case "table": {
+          // table FILE.csv: header line, then rows; one row changed, one deleted, one added
+          var t = new System.Data.DataTable();
+          string[] lines = System.IO.File.ReadAllLines(args[1]);
+          foreach ( string c in lines[0].Split(',') ) t.Columns.Add(c);
+          for ( int i = 1; i < lines.Length; i++ ) t.Rows.Add(lines[i].Split(','));
+          t.AcceptChanges();
+          t.Rows[0][0] = "changed";
+          t.Rows[1].Delete();
+          t.Rows.Add("added");
+          frmDebugDataTable.Debug(t, true, args[1]);
+          return 0;
+        }
+        case "picture": {
+          // picture IMAGE.png MODE: MODE is a PictureBoxSizeMode name
+          var form = new System.Windows.Forms.Form { Text = args[1] };
+          var pb = new MyPictureBox { Dock = System.Windows.Forms.DockStyle.Fill, ToolTip = args[1],
+            Image = System.Drawing.Image.FromFile(args[1]),
+            SizeMode = (System.Windows.Forms.PictureBoxSizeMode)Enum.Parse(typeof(System.Windows.Forms.PictureBoxSizeMode), args[2]) };
+          var cb = new System.Windows.Forms.CheckBox { Text = "Enabled", Checked = true, Dock = System.Windows.Forms.DockStyle.Bottom };
+          cb.CheckedChanged += (s, e) => pb.Enabled = cb.Checked;
+          form.Controls.Add(pb);
+          form.Controls.Add(cb);
+          System.Windows.Forms.Application.Run(form);
+          return 0;
+        }
         default:
           Console.WriteLine("usage: ZenleVoExample.exe CASE ARGS (see README.md)");
           return 1;
