@@ -15,22 +15,22 @@ namespace ZenleVo {
     private eQuickTextMode mode;
 
     public eQuickTextMode Mode {
-      get { return default(eQuickTextMode); }
-      set { }
+      get { return mode; }
+      set { mode = value; }
     }
 
     private bool allowEmptyString;
 
     public bool AllowEmptyString {
-      get { return true; }
-      set { }
+      get { return allowEmptyString; }
+      set { allowEmptyString = value; }
     }
 
     private static ImageList imgList;
 
     public static ImageList ImgList {
-      get { return null; }
-      set { }
+      get { return imgList; }
+      set { imgList = value; }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
@@ -40,31 +40,68 @@ namespace ZenleVo {
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void btnSave_Click(object sender, EventArgs e) {
+      string t = txtText.Text;
+      string err = null;
+      switch ( mode ) {
+        case eQuickTextMode.Text:
+          if ( t.Length == 0 && !allowEmptyString ) err = "Please enter a value.";
+          break;
+        case eQuickTextMode.Integer:
+          if ( !Int32.TryParse(t, out _) ) err = "Please enter a whole number.";
+          break;
+        case eQuickTextMode.Double:
+          if ( !Double.TryParse(t, out _) ) err = "Please enter a number.";
+          break;
+        case eQuickTextMode.Currency:
+          if ( !Decimal.TryParse(t, out _) ) err = "Please enter an amount.";
+          break;
+        case eQuickTextMode.NumberRange:
+          DecipherNumberRange(t, out eOperation op, out _, out _);
+          if ( op == eOperation.Invalid ) err = "Please enter a number or a range such as 5, >5, <=5 or 2-10.";
+          break;
+      }
+      if ( err == null ) {
+        DialogResult = DialogResult.OK;
+      } else {
+        MessageBox.Show(this, err, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+        txtText.Focus();
+      }
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string Execute(string Text, string Caption) {
-      return null;
+      return Execute(Text, Caption, "");
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string Execute(string Text, string Caption, string Value) {
-      return null;
+      return Prompt(Text, Caption, Value, eQuickTextMode.Text, false);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string ExecutePassword(string Text, string Caption) {
-      return null;
+      return ExecutePassword(Text, Caption, "");
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string ExecutePassword(string Text, string Caption, string Value) {
-      return null;
+      return Prompt(Text, Caption, Value, eQuickTextMode.Text, true);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string ExecuteNumberRange(string Caption, string Value) {
-      return null;
+      return Prompt("Number or range (5, >5, <=5, 2-10):", Caption, Value, eQuickTextMode.NumberRange, false);
+    }
+
+    private static string Prompt(string Label, string Caption, string Value, eQuickTextMode Mode, bool Password) {
+      using ( var form = new frmQuickText() ) {
+        form.Text = Caption;
+        form.lblDisplay.Text = Label;
+        form.Mode = Mode;
+        form.txtText.UseSystemPasswordChar = Password;
+        form.txtText.Text = Value;
+        return form.ShowDialog() == DialogResult.Cancel ? null : form.txtText.Text;
+      }
     }
 
     public enum eOperation {
@@ -188,10 +225,27 @@ namespace ZenleVo {
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Dispose(bool disposing) {
+      if ( disposing && components != null ) {
+        components.Dispose();
+      }
+      base.Dispose(disposing);
     }
 
     [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent() {
+      components = new System.ComponentModel.Container();
+      lblDisplay = new Label { Location = new System.Drawing.Point(12, 9), Size = new System.Drawing.Size(296, 20) };
+      txtText = new TextBox { Location = new System.Drawing.Point(12, 32), Size = new System.Drawing.Size(296, 20) };
+      btnSave = new Button { Text = "&Save", Location = new System.Drawing.Point(152, 64), Size = new System.Drawing.Size(75, 23) };
+      btnCancel = new Button { Text = "&Cancel", Location = new System.Drawing.Point(233, 64), Size = new System.Drawing.Size(75, 23), DialogResult = DialogResult.Cancel };
+      btnSave.Click += btnSave_Click;
+      ClientSize = new System.Drawing.Size(320, 99);
+      Controls.AddRange(new Control[] { lblDisplay, txtText, btnSave, btnCancel });
+      AcceptButton = btnSave;
+      CancelButton = btnCancel;
+      FormBorderStyle = FormBorderStyle.FixedDialog;
+      MaximizeBox = MinimizeBox = ShowInTaskbar = false;
+      StartPosition = FormStartPosition.CenterParent;
     }
 
     private System.ComponentModel.IContainer components;
