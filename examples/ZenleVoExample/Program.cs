@@ -42,6 +42,8 @@ namespace ZenleVoExample {
           form.Controls.Add(pb);
           form.Controls.Add(cb);
           System.Windows.Forms.Application.Run(form);
+          return 0;
+        }
         // frmQuickText: CASE PROMPT [VALUE] (range: [VALUE]); prints what the dialog returned, null on Cancel
         case "text": Console.WriteLine(frmQuickText.Execute(args[1], "Text", args.Length > 2 ? args[2] : "") ?? "null"); return 0;
         case "password": Console.WriteLine(frmQuickText.ExecutePassword(args[1], "Password", args.Length > 2 ? args[2] : "") ?? "null"); return 0;
