@@ -195,17 +195,19 @@ public class ServiceTests : IDisposable {
     host.StandardInput.WriteLine("128");
     File.WriteAllText(Path.Combine(DataFolder, "whitelist_ip.txt"), "193.0.0.9");
     host.StandardInput.WriteLine("131");
-    WaitFor("SELECT COUNT(*) FROM log WHERE log_type = 3 AND ip_address = '193.0.0.9' AND message LIKE '%xxxxx%'");
+    WaitFor("SELECT COUNT(*) FROM whitelisted_ip WHERE ip_address = '193.0.0.9'");
     Event(4624, "8.8.8.8", "alice");
     WaitFor("SELECT COUNT(*) FROM log WHERE log_type = 2");
   }
 
   [Fact]
-  public void StartWithWhitelistLast_SendsTheAddressThroughTheFailedLogonPath() {
-    Settings("");
-    File.WriteAllText(Path.Combine(DataFolder, "whitelist_ip.txt"), "193.0.0.9");
+  public void StartWithWhitelistLast_WhitelistsTheAddress() {
+    Settings("", 1);
+    File.WriteAllText(Path.Combine(DataFolder, "whitelist_ip.txt"), "193.0.0.9\r\n");
     Start("-whitelist_last");
-    WaitFor("SELECT COUNT(*) FROM log WHERE log_type = 3 AND ip_address = '193.0.0.9' AND country_code = 'NL'");
+    WaitFor("SELECT COUNT(*) FROM whitelisted_ip WHERE ip_address = '193.0.0.9'");
+    Assert.Equal(0, Scalar("SELECT COUNT(*) FROM log WHERE log_type = 3"));
+    Assert.Equal(0, Scalar("SELECT COUNT(*) FROM blacklisted_ip"));
   }
 
   [Fact]

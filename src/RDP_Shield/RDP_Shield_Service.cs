@@ -210,11 +210,10 @@ namespace RDP_Shield
             string xStepFile = Path.Combine(mDataFolder, "whitelist_ip.txt");
             if (File.Exists(xStepFile))
             {
-                string xIP = File.ReadAllText(xStepFile);
-                // The stored address goes through the normal failed-logon path with logon type 10
-                // and username "xxxxx". It is logged, and unless it is whitelisted it counts
-                // toward blacklisting.
-                HandleFailedLogon(xIP, "", 10, "xxxxx");
+                string xIP = File.ReadAllText(xStepFile).Trim();
+                // The stored address is added to the whitelist, so its later failed logons are
+                // logged and never blacklisted.
+                mDB.WhitelistIP(xIP);
             }
         }
 
@@ -433,9 +432,8 @@ namespace RDP_Shield
                     // remove from db
                     mDB.ExecSQL("DELETE FROM blacklisted_ip WHERE id = " + xRow["id"].ToString());
 
-                    // check if IP exists in the logs table. if not, add it
-                    if (! mDB.RecordExists("SELECT log_id FROM log WHERE ip_address = " + cDBFuncs.GetSQLString(xRow["ip_address"])))
-                        LogEvent(eLogType.UnBlacklisted, eMsg.UnBlacklisted, xRow["ip_address"].ToString(), "");
+                    // log the release, so failed logons before it no longer count
+                    LogEvent(eLogType.UnBlacklisted, eMsg.UnBlacklisted, xRow["ip_address"].ToString(), "");
 
                     xRtn = true;
                 }

@@ -81,16 +81,6 @@ namespace LannoTec
             }
         }
 
-        public bool RecordExists(string pSQL)
-        {
-            using (SqliteConnection xConn = Open())
-            using (SqliteCommand xCmd = new SqliteCommand(pSQL, xConn))
-            using (SqliteDataReader xReader = xCmd.ExecuteReader())
-            {
-                return xReader.Read();
-            }
-        }
-
         // an adapter whose Update writes the filled table back (commands from a command builder)
         public IDbDataAdapter GetDataAdapter(string pSQL)
         {
@@ -106,6 +96,17 @@ namespace LannoTec
             {
                 xCmd.Parameters.AddWithValue("@ip", pIPAddress);
                 return xCmd.ExecuteScalar() != null;
+            }
+        }
+
+        // add the address to the whitelist unless it is there already
+        public void WhitelistIP(string pIPAddress)
+        {
+            using (SqliteConnection xConn = Open())
+            using (SqliteCommand xCmd = new SqliteCommand("INSERT INTO whitelisted_ip (ip_address) SELECT @ip WHERE NOT EXISTS (SELECT id FROM whitelisted_ip WHERE ip_address = @ip);", xConn))
+            {
+                xCmd.Parameters.AddWithValue("@ip", pIPAddress);
+                xCmd.ExecuteNonQuery();
             }
         }
 
