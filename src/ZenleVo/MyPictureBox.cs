@@ -3,7 +3,6 @@ namespace ZenleVo {
   using System.Drawing;
   using System.Windows.Forms;
   using System.ComponentModel;
-  using System.Runtime.CompilerServices;
 
   /// <summary>
   /// A different implementation of picture box that does not inherit from panel.
@@ -31,15 +30,12 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public void BeginInit() {
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public void EndInit() {
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public MyPictureBox() {
       // Paints to an off-screen buffer first to avoid flicker on redraw.
       this.DoubleBuffered = true;
@@ -51,7 +47,6 @@ namespace ZenleVo {
       this.SetStyle(ControlStyles.AllPaintingInWmPaint, true);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Dispose(bool disposing) {
       if ( disposing ) {
         enabledBitmap?.Dispose();
@@ -61,12 +56,10 @@ namespace ZenleVo {
       base.Dispose(disposing);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent() {
       tip = new System.Windows.Forms.ToolTip();
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnMouseHover(EventArgs e) {
       if ( !string.IsNullOrEmpty(toolTipText) ) {
         if ( tip == null ) InitializeComponent();
@@ -77,7 +70,6 @@ namespace ZenleVo {
     }
 
     protected override CreateParams CreateParams {
-      [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
       get {
         CreateParams cp = base.CreateParams;
         cp.ExStyle |= 0x20; // WS_EX_TRANSPARENT
@@ -85,7 +77,6 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnPaint(PaintEventArgs e) {
       base.OnPaint(e);
       Bitmap b = Enabled ? enabledBitmap : disabledBitmap;
@@ -109,18 +100,15 @@ namespace ZenleVo {
       e.Graphics.DrawImage(b, r);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnPaintBackground(PaintEventArgs e) {
       base.OnPaintBackground(e);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void OnEnabledChanged(EventArgs e) {
       Invalidate();
       base.OnEnabledChanged(e);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void ProcessBitmap(Bitmap bitmap) {
       enabledBitmap?.Dispose();
       disabledBitmap?.Dispose();
@@ -132,7 +120,6 @@ namespace ZenleVo {
     /// <summary>
     /// mode selects the per-pixel pass; the result reports whether enumeration finished.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private bool EnumerateBitmap(Bitmap bmp, int mode) {
       if ( mode != 0 ) return false;
       for ( int y = 0; y < bmp.Height; y++ ) {

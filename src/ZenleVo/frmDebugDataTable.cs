@@ -8,7 +8,6 @@ namespace ZenleVo {
   using System.Drawing;
   using System.Windows.Forms;
   using System.ComponentModel;
-  using System.Runtime.CompilerServices;
 
   public class frmDebugDataTable : Form {
     /// <summary>
@@ -21,12 +20,10 @@ namespace ZenleVo {
     private Button btnCancel;
     private Button btnExport;
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static void Debug(DataTable tbl, bool ShowRowStates=true, string Title="frmDebugDataTable") {
       ShowRows(tbl.Columns, tbl.Rows.Cast<DataRow>(), ShowRowStates, Title);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static void Debug(DataView view, bool ShowRowStates=true, string Title="frmDebugDataTable") {
       ShowRows(view.Table.Columns, view.Cast<DataRowView>().Select(r => r.Row), ShowRowStates, Title);
     }
@@ -55,12 +52,10 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public frmDebugDataTable() {
       InitializeComponent();
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void btnCancel_Click(object sender, EventArgs e) {
       Close();
     }
@@ -68,7 +63,6 @@ namespace ZenleVo {
     /// <summary>
     /// Writes tbl as comma-separated text to FileName.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public void DataTableToCSV(DataTable tbl, string FileName) {
       Func<object, string> csv = o => {
         string s = Convert.ToString(o);
@@ -80,7 +74,6 @@ namespace ZenleVo {
       File.WriteAllText(FileName, sb.ToString());
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void btnExport_Click(object sender, EventArgs e) {
       using ( SaveFileDialog dlg = new SaveFileDialog { Filter = "CSV (*.csv)|*.csv|All files (*.*)|*.*" } ) {
         if ( dlg.ShowDialog(this) == DialogResult.OK ) DataTableToCSV((DataTable)grid.DataSource, dlg.FileName);
@@ -90,18 +83,15 @@ namespace ZenleVo {
     /// <summary>
     /// Handles grid cell errors so a bad value does not raise the default error dialog.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void grid_DataError(object sender, DataGridViewDataErrorEventArgs e) {
       e.ThrowException = false;
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Dispose(bool disposing) {
       if ( disposing && components != null ) components.Dispose();
       base.Dispose(disposing);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent() {
       components = new Container();
       grid = new DataGridView();

@@ -1,7 +1,6 @@
 namespace ZenleVo {
   using System;
   using System.Windows.Forms;
-  using System.Runtime.CompilerServices;
   using System.Text.RegularExpressions;
 
   public class frmQuickText : Form {
@@ -33,12 +32,10 @@ namespace ZenleVo {
       set { imgList = value; }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public frmQuickText() {
       InitializeComponent();
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void btnSave_Click(object sender, EventArgs e) {
       string t = txtText.Text;
       string err = null;
@@ -68,27 +65,22 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string Execute(string Text, string Caption) {
       return Execute(Text, Caption, "");
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string Execute(string Text, string Caption, string Value) {
       return Prompt(Text, Caption, Value, eQuickTextMode.Text, false);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string ExecutePassword(string Text, string Caption) {
       return ExecutePassword(Text, Caption, "");
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string ExecutePassword(string Text, string Caption, string Value) {
       return Prompt(Text, Caption, Value, eQuickTextMode.Text, true);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static string ExecuteNumberRange(string Caption, string Value) {
       return Prompt("Number or range (5, >5, <=5, 2-10):", Caption, Value, eQuickTextMode.NumberRange, false);
     }
@@ -118,7 +110,6 @@ namespace ZenleVo {
     /// Parses a range filter such as "5", "&gt;5", "&lt;=-3" or "2-10"; spaces are stripped first,
     /// so "&gt; = 5" reads as "&gt;=5". Unmatched text yields Invalid with both numbers at -1.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static void DecipherNumberRange(string Text, out eOperation Operation, out int Num1, out int Num2) {
       Operation = eOperation.Invalid;
 
@@ -173,7 +164,6 @@ namespace ZenleVo {
     /// Returns null on Cancel; any other result parses the box text with Int32.Parse, which throws
     /// if the text is empty or not an integer.
     /// </summary>
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static Int32? ExecuteNumber(string Caption, string Label, string Value = "") {
       using ( var form = new frmQuickText() ) {
         form.Text = Caption;
@@ -188,7 +178,6 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static Double? ExecuteDouble(string Caption, string Label, string Value = "") {
       using ( frmQuickText form = new frmQuickText() ) {
         form.Text = Caption;
@@ -205,7 +194,6 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public static Decimal? ExecuteCurrency(string Caption, string Label, string Value = "") {
       using ( frmQuickText form = new frmQuickText() ) {
         form.Text = Caption;
@@ -223,7 +211,6 @@ namespace ZenleVo {
       }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Dispose(bool disposing) {
       if ( disposing && components != null ) {
         components.Dispose();
@@ -231,7 +218,6 @@ namespace ZenleVo {
       base.Dispose(disposing);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent() {
       components = new System.ComponentModel.Container();
       lblDisplay = new Label { Location = new System.Drawing.Point(12, 9), Size = new System.Drawing.Size(296, 20) };

@@ -1,7 +1,6 @@
 namespace ZenleVo {
   using System.Diagnostics;
   using System.ComponentModel;
-  using System.Runtime.CompilerServices;
 
   public partial class pgRestore : Component {
     private bool optionClean;
@@ -39,12 +38,10 @@ namespace ZenleVo {
     private System.Diagnostics.Process process;
     private System.ComponentModel.IContainer components;
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public pgRestore() {
       InitializeComponent();
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public pgRestore(System.ComponentModel.IContainer container) {
       ///
       /// Required for Windows.Forms Class Composition Designer support
@@ -153,7 +150,6 @@ namespace ZenleVo {
       set { optionVerbose = value; }
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     public void Restore(string FromFileName, string LogFileName) {
       var args = new System.Text.StringBuilder();
       void Add(string name, string value) {
@@ -196,7 +192,6 @@ namespace ZenleVo {
       System.IO.File.WriteAllLines(LogFileName, log);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     protected override void Dispose(bool disposing) {
       if ( disposing ) {
         components?.Dispose();
@@ -205,7 +200,6 @@ namespace ZenleVo {
       base.Dispose(disposing);
     }
 
-    [System.Runtime.CompilerServices.MethodImpl(MethodImplOptions.NoInlining)]
     private void InitializeComponent() {
       components = new System.ComponentModel.Container();
     }
