@@ -115,42 +115,42 @@ namespace ZenleVo {
 
       Text = Text.Replace(" ", "");
 
-      Match picker;
+      Match match;
 
       // Patterns are anchored and reject leading zeros, so "007" and "5a" fall through to Invalid;
       // a value past Int32 range still matches here and makes Int32.Parse throw.
-      if ( (picker = Regex.Match(Text, @"^-?(0|[1-9]\d*)$")).Success ) {
+      if ( (match = Regex.Match(Text, @"^-?(0|[1-9]\d*)$")).Success ) {
         Operation = eOperation.Equals;
-        Num1 = Int32.Parse(picker.Value);
+        Num1 = Int32.Parse(match.Value);
         Num2 = -1;
         return;
-      } else if ( (picker = Regex.Match(Text, @"^>-?(0|[1-9]\d*)$")).Success ) {
+      } else if ( (match = Regex.Match(Text, @"^>-?(0|[1-9]\d*)$")).Success ) {
         Operation = eOperation.GreaterThan;
-        Num1 = Int32.Parse(picker.Value.Substring(1));
+        Num1 = Int32.Parse(match.Value.Substring(1));
         Num2 = -1;
         return;
-      } else if ( (picker = Regex.Match(Text, @"^<-?(0|[1-9]\d*)$")).Success ) {
+      } else if ( (match = Regex.Match(Text, @"^<-?(0|[1-9]\d*)$")).Success ) {
         Operation = eOperation.LessThan;
-        Num1 = Int32.Parse(picker.Value.Substring(1));
+        Num1 = Int32.Parse(match.Value.Substring(1));
         Num2 = -1;
         return;
-      } else if ( (picker = Regex.Match(Text, @"^>=-?(0|[1-9]\d*)$")).Success ) {
+      } else if ( (match = Regex.Match(Text, @"^>=-?(0|[1-9]\d*)$")).Success ) {
         Operation = eOperation.GreaterThanOrEqualTo;
-        Num1 = Int32.Parse(picker.Value.Substring(2));
+        Num1 = Int32.Parse(match.Value.Substring(2));
         Num2 = -1;
         return;
-      } else if ( (picker = Regex.Match(Text, @"^<=-?(0|[1-9]\d*)$")).Success ) {
+      } else if ( (match = Regex.Match(Text, @"^<=-?(0|[1-9]\d*)$")).Success ) {
         Operation = eOperation.LessThanOrEqualTo;
-        Num1 = Int32.Parse(picker.Value.Substring(2));
+        Num1 = Int32.Parse(match.Value.Substring(2));
         Num2 = -1;
         return;
-      } else if ( (picker = Regex.Match(Text, @"^-?(0|[1-9]\d*)-(0|[1-9]\d*)$")).Success ) {
+      } else if ( (match = Regex.Match(Text, @"^-?(0|[1-9]\d*)-(0|[1-9]\d*)$")).Success ) {
         Operation = eOperation.Between;
         // First bound is the text before the last "-" separator: for "-3-10", Groups[2] is "10"
         // (length 2), so Substring(0, 5 - 2 - 1) is "-3". TryParse leaves 0 on overflow instead of
         // throwing.
-        Int32.TryParse(picker.Value.Substring(0, picker.Value.Length - picker.Groups[2].Length - 1), out Num1);
-        Int32.TryParse(picker.Groups[2].Value, out Num2);
+        Int32.TryParse(match.Value.Substring(0, match.Value.Length - match.Groups[2].Length - 1), out Num1);
+        Int32.TryParse(match.Groups[2].Value, out Num2);
         return;
       } else {
         // Single-number results also set Num2 to -1, so -1 in Num2 means "no second bound" only
@@ -168,7 +168,7 @@ namespace ZenleVo {
       using ( var form = new frmQuickText() ) {
         form.Text = Caption;
         form.lblDisplay.Text = Label;
-        form.Mode = frmQuickText.eQuickTextMode.Integer;
+        form.Mode = eQuickTextMode.Integer;
         form.txtText.Text = Value;
         if ( form.ShowDialog() == DialogResult.Cancel ) {
           return null;
@@ -205,8 +205,7 @@ namespace ZenleVo {
         } else {
           // Decimal.Parse with default styles accepts no currency symbol, so the box text has to
           // be a plain number.
-          decimal d = Decimal.Parse(form.txtText.Text);
-          return d;
+          return Decimal.Parse(form.txtText.Text);
         }
       }
     }

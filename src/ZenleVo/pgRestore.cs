@@ -33,16 +33,16 @@ namespace ZenleVo {
     /// Public delegate field: any caller can overwrite or clear it, and it can be null when no
     /// listener is attached.
     /// </summary>
-    public pgRestore.UpdateMessage OnUpdateMessage;
+    public UpdateMessage OnUpdateMessage;
     public delegate void UpdateMessage(string Message);
-    private System.Diagnostics.Process process;
-    private System.ComponentModel.IContainer components;
+    private Process process;
+    private IContainer components;
 
     public pgRestore() {
       InitializeComponent();
     }
 
-    public pgRestore(System.ComponentModel.IContainer container) {
+    public pgRestore(IContainer container) {
       ///
       /// Required for Windows.Forms Class Composition Designer support
       ///
@@ -201,7 +201,7 @@ namespace ZenleVo {
     }
 
     private void InitializeComponent() {
-      components = new System.ComponentModel.Container();
+      components = new Container();
     }
   }
 }
