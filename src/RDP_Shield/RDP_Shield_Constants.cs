@@ -22,8 +22,8 @@ namespace RDP_Shield
         public const string CouldNotLocateFailedLogon = "; could not locate the address of the failed logon: ";
         public const string CouldNotLocateEventTimeCreatedProperty = "Could not locate the TimeCreated property of a connection event";
         public const string WhitelistSuccessfulLogon = "Successful logon (";
-        public const string WhitelistSuccessfulLogon_1 = " Logon type: ";
-        public const string WhitelistSuccessfulLogon_2 = " Username: ";
+        public const string LogonTypeLabel = " Logon type: ";
+        public const string UsernameLabel = " Username: ";
         public const string NotificationError1 = "No notification email address set - notification not sent";
     }
 
@@ -37,7 +37,7 @@ namespace RDP_Shield
     }
 
     // security log event IDs
-    public enum eResolve
+    public enum eLogonEventID
     {
         EventID_Success = 4624,
         EventID_Failed = 4625

@@ -150,7 +150,7 @@ namespace RDP_Shield
             // started with the whitelist switch on the command line
             if (Environment.CommandLine.Contains("-whitelist_last"))
             {
-                eWhitelistMostRecentFailedLogon();
+                WhitelistMostRecentFailedLogon();
             }
         }
 
@@ -199,18 +199,18 @@ namespace RDP_Shield
                     return;
 
                 case (int)eCustomCommands.Cmd_Notification_WhitelistLastFailedLogon:
-                    eWhitelistMostRecentFailedLogon();
+                    WhitelistMostRecentFailedLogon();
                     return;
             }
         }
 
-        private void eWhitelistMostRecentFailedLogon()
+        private void WhitelistMostRecentFailedLogon()
         {
-            // check if step file exists
-            string xStepFile = Path.Combine(mDataFolder, "whitelist_ip.txt");
-            if (File.Exists(xStepFile))
+            // check if the whitelist file exists
+            string xWhitelistFile = Path.Combine(mDataFolder, "whitelist_ip.txt");
+            if (File.Exists(xWhitelistFile))
             {
-                string xIP = File.ReadAllText(xStepFile).Trim();
+                string xIP = File.ReadAllText(xWhitelistFile).Trim();
                 // The stored address is added to the whitelist, so its later failed logons are
                 // logged and never blacklisted.
                 mDB.WhitelistIP(xIP);
@@ -220,56 +220,56 @@ namespace RDP_Shield
         // load settings from INI file
         private void SettingsLoad()
         {
-            ZenleVo.cPrefs SysInfoPrefs = new ZenleVo.cPrefs(mSettingsFile, ZenleVo.cPrefs.eStorageType.Ini);
+            cPrefs xPrefs = new cPrefs(mSettingsFile, cPrefs.eStorageType.Ini);
 
             // general section of the preferences file
-            mServerDescription = SysInfoPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.ServerDescription_String, Environment.MachineName);
+            mServerDescription = xPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.ServerDescription_String, Environment.MachineName);
             // Each default is the field's current value, so a reload keeps earlier values for
             // entries that are missing. On the first load those defaults are 0, false or null.
-            mAutoAddFailedLogonCount = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.AutoAddFailedLogonCount_Int, mAutoAddFailedLogonCount);
-            mCleanupLogonsOlderThan_Mins = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsOlderThan_Mins_Int, mCleanupLogonsOlderThan_Mins);
+            mAutoAddFailedLogonCount = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.AutoAddFailedLogonCount_Int, mAutoAddFailedLogonCount);
+            mCleanupLogonsOlderThan_Mins = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsOlderThan_Mins_Int, mCleanupLogonsOlderThan_Mins);
 
             // read and erase deprecated config value
-            int xCleanupLogonsMinsOrOlderThan_HrDeprecated = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int, 0);
+            int xCleanupLogonsMinsOrOlderThan_HrDeprecated = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int, 0);
             if (xCleanupLogonsMinsOrOlderThan_HrDeprecated > 0)
             {
                 // Converts the old hours value to minutes, so 2 becomes 120. It is saved under the
                 // BlacklistKeepIPsInListFor_Days_Int entry, and the old entry is removed so this
                 // runs only once.
                 mBlacklistKeepIPsInListFor_Mins = xCleanupLogonsMinsOrOlderThan_HrDeprecated * 60;
-                SysInfoPrefs.SetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
-                SysInfoPrefs.RemoveEntry(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int);
+                xPrefs.SetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
+                xPrefs.RemoveEntry(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int);
             }
 
             // This reads back the value just written, so the converted minutes take effect in the
             // same load.
-            mBlacklistKeepIPsInListFor_Mins = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
-            mBlacklistKeepIPsInCountryCodes = SysInfoPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInCountryCodes_String, mBlacklistKeepIPsInCountryCodes);
-            mFirewallLogMaxKiloBytes = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Firewall_Entries.FirewallLogMaxKiloBytes_Int, mFirewallLogMaxKiloBytes);
-            mWhiteListSuccessfulLogon = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Successful_Logon_Entries.WhiteListSuccessfulLogon_Bool, mWhiteListSuccessfulLogon);
-            mMaxLogSize_Days = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.MaxLogSize_Days_Int,mMaxLogSize_Days);
+            mBlacklistKeepIPsInListFor_Mins = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
+            mBlacklistKeepIPsInCountryCodes = xPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInCountryCodes_String, mBlacklistKeepIPsInCountryCodes);
+            mFirewallLogMaxKiloBytes = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Firewall_Entries.FirewallLogMaxKiloBytes_Int, mFirewallLogMaxKiloBytes);
+            mWhiteListSuccessfulLogon = xPrefs.GetBool(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Successful_Logon_Entries.WhiteListSuccessfulLogon_Bool, mWhiteListSuccessfulLogon);
+            mMaxLogSize_Days = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.MaxLogSize_Days_Int,mMaxLogSize_Days);
             // This is static, so the setting is shared by every instance and read by the debug
             // logging in the XML handlers.
-            DEBUG_MODE = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.General, "DebugMode", false);
+            DEBUG_MODE = xPrefs.GetBool(create_Settings_Ini.Settings.General, "DebugMode", false);
 
             // send abuse notification email
-            mAbuseNotificationEnabled = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationEnabled_Bool,mAbuseNotificationEnabled);
-            mAbuseNotificationIgnoreUsernames = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, "AbuseNotificationIgnoreUsernames", mAbuseNotificationIgnoreUsernames);
-            mAbuseNotificationCountryCodes = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationCountryCodes_String,mAbuseNotificationCountryCodes);
-            mAbuseNotificationSendToEmails = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationSendToEmails_String,mAbuseNotificationSendToEmails);
+            mAbuseNotificationEnabled = xPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationEnabled_Bool,mAbuseNotificationEnabled);
+            mAbuseNotificationIgnoreUsernames = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, "AbuseNotificationIgnoreUsernames", mAbuseNotificationIgnoreUsernames);
+            mAbuseNotificationCountryCodes = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationCountryCodes_String,mAbuseNotificationCountryCodes);
+            mAbuseNotificationSendToEmails = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationSendToEmails_String,mAbuseNotificationSendToEmails);
 
             // email parameters
-            mFromEmail = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.FromEmail_String,mFromEmail);
-            mSMTPHost = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPHost_String,mSMTPHost);
-            mSMTPPort = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPort_Int,mSMTPPort);
-            mSMTPUseAuthentication = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, "SMTPUseAuthentication", mSMTPUseAuthentication);
-            mSMTPUserName = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUserName_String,mSMTPUserName);
-            mSMTPPassword = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPassword_String,mSMTPPassword);
-            mSMTPUseSSL = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUseSSL_Bool,mSMTPUseSSL);
+            mFromEmail = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.FromEmail_String,mFromEmail);
+            mSMTPHost = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPHost_String,mSMTPHost);
+            mSMTPPort = xPrefs.GetInt(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPort_Int,mSMTPPort);
+            mSMTPUseAuthentication = xPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, "SMTPUseAuthentication", mSMTPUseAuthentication);
+            mSMTPUserName = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUserName_String,mSMTPUserName);
+            mSMTPPassword = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPassword_String,mSMTPPassword);
+            mSMTPUseSSL = xPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUseSSL_Bool,mSMTPUseSSL);
         }
 
         // log a failed logon and blacklist the IP once it reaches the configured number of attempts
-        private void HandleFailedLogon(string pIPAddress, string pIPAddressAsString, int pLogonType, string pUsername)
+        private void HandleFailedLogon(string pIPAddress, string pTargetUserName, int pLogonType, string pUsername)
         {
             // already blacklisted - drop duplicate rows, ignore attempts arriving right after blacklisting
             DataTable xDT = mDB.GetCannedTable("SELECT * FROM blacklisted_ip WHERE ip_address = " + cDBFuncs.GetSQLString(pIPAddress));
@@ -291,8 +291,8 @@ namespace RDP_Shield
 
             bool xWhitelisted = mDB.IsIPWhiteListed(pIPAddress);
             LogEvent(eLogType.Failed_Logon, "Failed logon ("
-                + (xWhitelisted ? eLogType.Whitelist.ToString() : "") + ");" + eMsg.WhitelistSuccessfulLogon_1
-                + pLogonType.ToString() + ";" + eMsg.WhitelistSuccessfulLogon_2 + pUsername + ".", pIPAddress, pIPAddressAsString);
+                + (xWhitelisted ? eLogType.Whitelist.ToString() : "") + ");" + eMsg.LogonTypeLabel
+                + pLogonType.ToString() + ";" + eMsg.UsernameLabel + pUsername + ".", pIPAddress, pTargetUserName);
             if (xWhitelisted)
                 return;
 
@@ -467,22 +467,19 @@ namespace RDP_Shield
         private void BlockCountryRulesCreate()
         {
             List<string> xBlockedCountries = mFWM.GetBlockedCountries();
-            DataTable hDT = mDB.GetCannedTable("SELECT DISTINCT(country_code) FROM blocked_location;");
-            // The rows are iterated as objects and cast to DataRow.
-            foreach (object hObj in hDT.Rows)
+            DataTable xDT = mDB.GetCannedTable("SELECT DISTINCT(country_code) FROM blocked_location;");
+            foreach (DataRow xRow in xDT.Rows)
             {
-                // cast
-                DataRow xRow = (DataRow)hObj;
                 string xCountryCode = xRow["country_code"].ToString();
 
                 // it's not already blocked - block it
                 if (!xBlockedCountries.Contains(xCountryCode))
                 {
-                    DataTable iDT = mDB.GetCannedTable("SELECT start_ip, end_ip FROM ip_iptodomain WHERE country_code = " + cDBFuncs.GetSQLString(xCountryCode) + ";");
+                    DataTable xRangesDT = mDB.GetCannedTable("SELECT start_ip, end_ip FROM ip_iptodomain WHERE country_code = " + cDBFuncs.GetSQLString(xCountryCode) + ";");
 
                     List<string> xIpsToBlock = new List<string>();
-                    foreach (DataRow iRow in iDT.Rows)
-                        xIpsToBlock.Add(iRow["start_ip"]?.ToString() + "-" + iRow["end_ip"]?.ToString());
+                    foreach (DataRow xRangeRow in xRangesDT.Rows)
+                        xIpsToBlock.Add(xRangeRow["start_ip"]?.ToString() + "-" + xRangeRow["end_ip"]?.ToString());
 
                     mFWM.CreateBlockCountryRules(xCountryCode, xIpsToBlock, mFirewallLogMaxKiloBytes);
                 }
@@ -493,7 +490,7 @@ namespace RDP_Shield
             foreach (string xCode in xBlockedCountries)
             {
                 // no longer blocked in the database - remove the rules
-                if (hDT.Select("country_code = '" + xCode + "'").Length == 0)
+                if (xDT.Select("country_code = '" + xCode + "'").Length == 0)
                 {
                     mFWM.RemoveBlockedCountryRules(xCode);
                 }
@@ -668,13 +665,13 @@ namespace RDP_Shield
             string xUsername = cDBFuncs.ToString(xAttributes["TargetUserName"]).Trim();
 
             // exclude logon attempts for these reasons
-            if (xEventID != (int)eResolve.EventID_Success && xEventID != (int)eResolve.EventID_Failed)
+            if (xEventID != (int)eLogonEventID.EventID_Success && xEventID != (int)eLogonEventID.EventID_Failed)
             {
                 LogEvent(eLogType.Error, eMsg.IgnoringLogEntry_EventID0 + "EventID=" + xEventID.ToString() + eMsg.IgnoringLogEntry_EventID1, "", "");
                 return;
             }
 
-            if (xEventID == (int)eResolve.EventID_Success)
+            if (xEventID == (int)eLogonEventID.EventID_Success)
             {
                 // only interactive, remote interactive and cached interactive logons
                 switch (xLogonType)
@@ -729,9 +726,7 @@ namespace RDP_Shield
                 return;
             }
 
-            // TargetUserName is passed in the address-as-string argument, which LogEvent stores in
-            // the username column.
-            string xIPAddressAsString = xAttributes["TargetUserName"];
+            string xTargetUserName = xAttributes["TargetUserName"];
             string xIPAddress = xAttributes["IpAddress"];
 
             // Brackets and spaces are trimmed so that "[addr]" forms compare equal to the bare
@@ -741,7 +736,7 @@ namespace RDP_Shield
             // More than one ':' means IPv6. Those events are logged and skipped.
             if (cString.StrCount(xIPAddress, ':') > 1)
             {
-                LogEvent(eLogType.Error, eMsg.IPAddressNotFound + xEventID.ToString() + eMsg.XMLIpvXNotYetSupported + xIPAddress, xIPAddress, xIPAddressAsString);
+                LogEvent(eLogType.Error, eMsg.IPAddressNotFound + xEventID.ToString() + eMsg.XMLIpvXNotYetSupported + xIPAddress, xIPAddress, xTargetUserName);
                 return;
             }
             
@@ -757,27 +752,27 @@ namespace RDP_Shield
                 }
                 else
                 {
-                    LogEvent(eLogType.Error, eMsg.IPAddressNotFound + xEventID.ToString() + eMsg.CouldNotLocateFailedLogon + xIPAddress, xIPAddress, xIPAddressAsString);
+                    LogEvent(eLogType.Error, eMsg.IPAddressNotFound + xEventID.ToString() + eMsg.CouldNotLocateFailedLogon + xIPAddress, xIPAddress, xTargetUserName);
                     return;
                 }
             }
 
             // handle in whitelist
-            if (xEventID == (int)eResolve.EventID_Success)
+            if (xEventID == (int)eLogonEventID.EventID_Success)
             {
                 if (mWhiteListSuccessfulLogon)
                 {
-                    bool xWhitelistDisabled = mDB.IsIPWhiteListed(xIPAddress);
+                    bool xWhitelisted = mDB.IsIPWhiteListed(xIPAddress);
                     LogEvent(eLogType.Successful_Logon, eMsg.WhitelistSuccessfulLogon
-                        + (xWhitelistDisabled ? eLogType.Whitelist.ToString() : "") + ");" + eMsg.WhitelistSuccessfulLogon_1 
-                        + xLogonType.ToString() + ";" + eMsg.WhitelistSuccessfulLogon_2 + xUsername + ".", xIPAddress, xIPAddressAsString);
+                        + (xWhitelisted ? eLogType.Whitelist.ToString() : "") + ");" + eMsg.LogonTypeLabel 
+                        + xLogonType.ToString() + ";" + eMsg.UsernameLabel + xUsername + ".", xIPAddress, xTargetUserName);
                 }
 
                 return;
             }
 
             // it's an failed login, not successful attempt if we get here
-            HandleFailedLogon(xIPAddress, xIPAddressAsString, xLogonType, xUsername);
+            HandleFailedLogon(xIPAddress, xTargetUserName, xLogonType, xUsername);
 
         }
 
