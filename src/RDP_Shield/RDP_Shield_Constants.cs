@@ -10,7 +10,7 @@ namespace RDP_Shield
     {
         public const string ServiceStarted = "Service started";
         public const string ServiceStoped = "Service stopped";
-        public const string FirewallManager = "Windows firewall is not enabled - service stopped";
+        public const string FirewallNotEnabled = "Windows firewall is not enabled - service stopped";
         public const string IPBlocklistRulesReloaded = "IP blacklist firewall rules reloaded";
         public const string IPBlocklistCountryRulesReloaded = "Country block firewall rules reloaded";
         public const string UnBlacklisted = "IP address released from blacklist";
@@ -18,13 +18,13 @@ namespace RDP_Shield
         public const string IgnoringLogEntry_EventID0 = "Ignoring log entry (";
         public const string IgnoringLogEntry_EventID1 = ") - not a logon event";
         public const string IPAddressNotFound = "IP address not found in event ";
-        public const string XMLIpvXNotYetSupported = "; IPv6 not yet supported: ";
+        public const string IPv6NotYetSupported = "; IPv6 not yet supported: ";
         public const string CouldNotLocateFailedLogon = "; could not locate the address of the failed logon: ";
         public const string CouldNotLocateEventTimeCreatedProperty = "Could not locate the TimeCreated property of a connection event";
         public const string WhitelistSuccessfulLogon = "Successful logon (";
         public const string LogonTypeLabel = " Logon type: ";
         public const string UsernameLabel = " Username: ";
-        public const string NotificationError1 = "No notification email address set - notification not sent";
+        public const string NoNotificationEmail = "No notification email address set - notification not sent";
     }
 
     // custom service commands (128 to 255)

@@ -127,7 +127,7 @@ namespace RDP_Shield
             // stops before settings load or the watcher is created.
             if (!mFWM.IsEnabled)
             {
-                LogEvent(eLogType.Error, eMsg.FirewallManager, "", "");
+                LogEvent(eLogType.Error, eMsg.FirewallNotEnabled, "", "");
                 Stop();
                 return;
             }
@@ -512,7 +512,7 @@ namespace RDP_Shield
             cMisc.RemoveEmpty(xAddresses);
             if (xAddresses.Count == 0)
             {
-                LogEvent(eLogType.Error, eMsg.NotificationError1, "", "");
+                LogEvent(eLogType.Error, eMsg.NoNotificationEmail, "", "");
                 return;
             }
 
@@ -736,7 +736,7 @@ namespace RDP_Shield
             // More than one ':' means IPv6. Those events are logged and skipped.
             if (cString.StrCount(xIPAddress, ':') > 1)
             {
-                LogEvent(eLogType.Error, eMsg.IPAddressNotFound + xEventID.ToString() + eMsg.XMLIpvXNotYetSupported + xIPAddress, xIPAddress, xTargetUserName);
+                LogEvent(eLogType.Error, eMsg.IPAddressNotFound + xEventID.ToString() + eMsg.IPv6NotYetSupported + xIPAddress, xIPAddress, xTargetUserName);
                 return;
             }
             
