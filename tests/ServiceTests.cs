@@ -7,7 +7,7 @@ using Mono.Data.Sqlite;
 using netDumbster.smtp;
 using Xunit;
 
-// The service's jobs, each through the ServiceHost stand-in as the README starts it. The service's
+// The service's tasks, each run through the ServiceHost stand-in as the README starts it. The service's
 // data folder is fixed, so these tests run one at a time.
 [Collection("service")]
 public class ServiceTests : IDisposable {

@@ -2,7 +2,7 @@ namespace ZenleVoExample {
   using System;
   using ZenleVo;
 
-  // The library's example: one case a job, e.g. `mono ZenleVoExample.exe text "Your name:"`.
+  // The library's example: one case for each dialog, control and component, e.g. `mono ZenleVoExample.exe text "Your name:"`.
   public static class Program {
     [STAThread]
     public static int Main(string[] args) {
