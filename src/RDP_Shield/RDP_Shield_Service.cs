@@ -220,52 +220,52 @@ namespace RDP_Shield
         // load settings from INI file
         private void SettingsLoad()
         {
-            cPrefs xPrefs = new cPrefs(mSettingsFile, cPrefs.eStorageType.Ini);
+            cPrefs SysInfoPrefs = new cPrefs(mSettingsFile, cPrefs.eStorageType.Ini);
 
             // general section of the preferences file
-            mServerDescription = xPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.ServerDescription_String, Environment.MachineName);
+            mServerDescription = SysInfoPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.ServerDescription_String, Environment.MachineName);
             // Each default is the field's current value, so a reload keeps earlier values for
             // entries that are missing. On the first load those defaults are 0, false or null.
-            mAutoAddFailedLogonCount = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.AutoAddFailedLogonCount_Int, mAutoAddFailedLogonCount);
-            mCleanupLogonsOlderThan_Mins = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsOlderThan_Mins_Int, mCleanupLogonsOlderThan_Mins);
+            mAutoAddFailedLogonCount = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.AutoAddFailedLogonCount_Int, mAutoAddFailedLogonCount);
+            mCleanupLogonsOlderThan_Mins = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsOlderThan_Mins_Int, mCleanupLogonsOlderThan_Mins);
 
             // read and erase deprecated config value
-            int xCleanupLogonsMinsOrOlderThan_HrDeprecated = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int, 0);
+            int xCleanupLogonsMinsOrOlderThan_HrDeprecated = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int, 0);
             if (xCleanupLogonsMinsOrOlderThan_HrDeprecated > 0)
             {
                 // Converts the old hours value to minutes, so 2 becomes 120. It is saved under the
                 // BlacklistKeepIPsInListFor_Days_Int entry, and the old entry is removed so this
                 // runs only once.
                 mBlacklistKeepIPsInListFor_Mins = xCleanupLogonsMinsOrOlderThan_HrDeprecated * 60;
-                xPrefs.SetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
-                xPrefs.RemoveEntry(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int);
+                SysInfoPrefs.SetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
+                SysInfoPrefs.RemoveEntry(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.CleanupLogonsMinsOrOlderThan_Hrs_Int);
             }
 
             // This reads back the value just written, so the converted minutes take effect in the
             // same load.
-            mBlacklistKeepIPsInListFor_Mins = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
-            mBlacklistKeepIPsInCountryCodes = xPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInCountryCodes_String, mBlacklistKeepIPsInCountryCodes);
-            mFirewallLogMaxKiloBytes = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Firewall_Entries.FirewallLogMaxKiloBytes_Int, mFirewallLogMaxKiloBytes);
-            mWhiteListSuccessfulLogon = xPrefs.GetBool(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Successful_Logon_Entries.WhiteListSuccessfulLogon_Bool, mWhiteListSuccessfulLogon);
-            mMaxLogSize_Days = xPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.MaxLogSize_Days_Int,mMaxLogSize_Days);
+            mBlacklistKeepIPsInListFor_Mins = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInListFor_Days_Int, mBlacklistKeepIPsInListFor_Mins);
+            mBlacklistKeepIPsInCountryCodes = SysInfoPrefs.GetString(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.BlacklistKeepIPsInCountryCodes_String, mBlacklistKeepIPsInCountryCodes);
+            mFirewallLogMaxKiloBytes = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Firewall_Entries.FirewallLogMaxKiloBytes_Int, mFirewallLogMaxKiloBytes);
+            mWhiteListSuccessfulLogon = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Successful_Logon_Entries.WhiteListSuccessfulLogon_Bool, mWhiteListSuccessfulLogon);
+            mMaxLogSize_Days = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.General, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_General_Entries.MaxLogSize_Days_Int,mMaxLogSize_Days);
             // This is static, so the setting is shared by every instance and read by the debug
             // logging in the XML handlers.
-            DEBUG_MODE = xPrefs.GetBool(create_Settings_Ini.Settings.General, "DebugMode", false);
+            DEBUG_MODE = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.General, "DebugMode", false);
 
             // send abuse notification email
-            mAbuseNotificationEnabled = xPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationEnabled_Bool,mAbuseNotificationEnabled);
-            mAbuseNotificationIgnoreUsernames = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, "AbuseNotificationIgnoreUsernames", mAbuseNotificationIgnoreUsernames);
-            mAbuseNotificationCountryCodes = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationCountryCodes_String,mAbuseNotificationCountryCodes);
-            mAbuseNotificationSendToEmails = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationSendToEmails_String,mAbuseNotificationSendToEmails);
+            mAbuseNotificationEnabled = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationEnabled_Bool,mAbuseNotificationEnabled);
+            mAbuseNotificationIgnoreUsernames = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, "AbuseNotificationIgnoreUsernames", mAbuseNotificationIgnoreUsernames);
+            mAbuseNotificationCountryCodes = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationCountryCodes_String,mAbuseNotificationCountryCodes);
+            mAbuseNotificationSendToEmails = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Notification_Entries.AbuseNotificationSendToEmails_String,mAbuseNotificationSendToEmails);
 
             // email parameters
-            mFromEmail = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.FromEmail_String,mFromEmail);
-            mSMTPHost = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPHost_String,mSMTPHost);
-            mSMTPPort = xPrefs.GetInt(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPort_Int,mSMTPPort);
-            mSMTPUseAuthentication = xPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, "SMTPUseAuthentication", mSMTPUseAuthentication);
-            mSMTPUserName = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUserName_String,mSMTPUserName);
-            mSMTPPassword = xPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPassword_String,mSMTPPassword);
-            mSMTPUseSSL = xPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUseSSL_Bool,mSMTPUseSSL);
+            mFromEmail = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.FromEmail_String,mFromEmail);
+            mSMTPHost = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPHost_String,mSMTPHost);
+            mSMTPPort = SysInfoPrefs.GetInt(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPort_Int,mSMTPPort);
+            mSMTPUseAuthentication = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, "SMTPUseAuthentication", mSMTPUseAuthentication);
+            mSMTPUserName = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUserName_String,mSMTPUserName);
+            mSMTPPassword = SysInfoPrefs.GetString(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPPassword_String,mSMTPPassword);
+            mSMTPUseSSL = SysInfoPrefs.GetBool(create_Settings_Ini.Settings.Notification_by_Email, create_Settings_Ini.Settings_Sections.Settings_Ini_Section_Email_Paramaters_Entries.SMTPUseSSL_Bool,mSMTPUseSSL);
         }
 
         // log a failed logon and blacklist the IP once it reaches the configured number of attempts
